@@ -132,4 +132,72 @@ public class Form1Tests : IDisposable
 		Run(form => Assert.Empty(Find<CheckedListBox>(form, "productListBox").Items));
 		Assert.Equal(new[] { "ToolsList.xml not found", "No tools listed in config file." }, messages);
 	}
+
+	[Fact]
+	public void StartRunsCheckedToolsInOrderPastOneThatCannotStart()
+	{
+		Tool("a");
+		Tool("b");
+		Tool("c");
+		Config(Entry("A", "a", "1"), Entry("Missing", "missing-tool", "/x"), Entry("B", "b", ""), Entry("C", "c", "2 3"));
+		Run(form =>
+		{
+			Find<CheckedListBox>(form, "productListBox").SetItemChecked(2, false);
+			Find<Button>(form, "Install").PerformClick();
+		});
+		Assert.Equal(new[] { "a|" + folder + "|1", "c|" + folder + "|2 3" }, Log());
+		Assert.Equal(new[] { "missing-tool /x failed to execute." }, messages);
+	}
+
+	[Fact]
+	public void StartRunsMsiexecInThePackageFolderThenReturns()
+	{
+		Tool("msiexec");
+		Tool("a");
+		Directory.CreateDirectory("sub");
+		Config(Entry("Package", Path.Combine(folder, "bin", "msiexec"), "/i sub\\pkg.msi /qn"), Entry("A", "a", ""));
+		Run(form => Find<Button>(form, "Install").PerformClick());
+		Assert.Equal(new[] { "msiexec|" + folder + "/sub|/i pkg.msi /qn", "a|" + folder + "|" }, Log());
+		Assert.Empty(messages);
+	}
+
+	[Fact]
+	public void StartEndsAToolThatOutlastsTheWaitPeriod()
+	{
+		Tool("slow", "exec sleep 30");
+		Config(Entry("Slow", "slow", "x"));
+		Run(form =>
+		{
+			HelperOf(form).WAIT_PERIOD = 500;
+			Find<Button>(form, "Install").PerformClick();
+			Assert.True(HelperOf(form).process.HasExited);
+		});
+		Assert.Equal(new[] { "slow x failed to execute." }, messages);
+	}
+
+	[Fact]
+	public void StartAnsweredNoKeepsTheDefaultInstallFolder()
+	{
+		Tool("a");
+		Tool("msiexec");
+		Config(Entry("A", "a", "1 2", change: "true", dir: "/opt/app"), Entry("Package", "msiexec", "/x pkg.msi /qn", change: "true", dir: "/opt/pkg"));
+		Run(form => Find<Button>(form, "Install").PerformClick());
+		Assert.Equal(new[] { "a|" + folder + "|/opt/app", "msiexec|" + folder + "|/x pkg.msi /qn" }, Log());
+		Assert.Equal(2, messages.Count);
+	}
+
+	[Fact]
+	public void ExitEndsTheRunningTool()
+	{
+		Tool("slow", "exec sleep 30");
+		Config(Entry("Slow", "slow", "", wait: "false"));
+		Run(form =>
+		{
+			Find<Button>(form, "Install").PerformClick();
+			System.Diagnostics.Process process = HelperOf(form).process;
+			Assert.False(process.HasExited);
+			Find<Button>(form, "Cancel").PerformClick();
+			Assert.True(process.WaitForExit(5000));
+		});
+	}
 }
