@@ -20,14 +20,17 @@ namespace InstallerWrapper
 		/// Title to display in the folder selector dialog
 		/// box.</param>
 		/// <returns>
-		/// Returns the selected path string.</returns>
+		/// Returns the selected path string, or null if the user cancels.</returns>
 		public string SelectFolder(string title)
 		{
 			// FolderBrowser is a nested type of FolderNameEditor, which is why this class derives
 			// from it. A new browser is created on every call.
 			myFolderBrowser = new FolderBrowser();
 			myFolderBrowser.Description = title;
-			myFolderBrowser.ShowDialog();
+			if(myFolderBrowser.ShowDialog() != DialogResult.OK)
+			{
+				return null;
+			}
 			string path = myFolderBrowser.DirectoryPath;
 			if ((path.Length > 0) && (path.EndsWith(BACKSLASH)))
 			{

@@ -155,9 +155,18 @@ namespace InstallerWrapper
 	 				if(changeLib == DialogResult.Yes)
 	 				{
 	 					// Build targetdir to change the installation directory
-						parameters = changeInstallationDirectory(name,command,parameters);
+						string changedParameters = changeInstallationDirectory(name,command,parameters);
+						// A cancelled folder dialog keeps the default folder, as No does.
+						if(changedParameters == null)
+						{
+							changeLib = DialogResult.No;
+						}
+						else
+						{
+							parameters = changedParameters;
+						}
 	 				}
-				else if(changeLib == DialogResult.No)
+				if(changeLib == DialogResult.No)
 				{
 					// For a plain executable, the default folder replaces all of the configured
 					// parameters.
@@ -221,12 +230,16 @@ namespace InstallerWrapper
 		/// Call back method to ask the user for new path and then construct the proper installation path. New path could be 
 		/// folder path name or proper targetDir parameter based on the nature of instllation (exe, msiexec or quiet etc )
 		/// </summary>
-		/// <returns>Path in string format</returns>
+		/// <returns>Path in string format, or null if the user cancels the folder selection</returns>
 		private	string changeInstallationDirectory(string name,string command,string parameters)
 		{
 			string selectedFolder = "";
 			BrowseForFolder folderSelector = new BrowseForFolder();
 			selectedFolder = folderSelector.SelectFolder("Please select a folder for the installation");
+			if(selectedFolder == null)
+			{
+				return null;
+			}
 			int indexOfTargetDir;
 			if(parameters.Length>0)
 			{
