@@ -255,6 +255,14 @@ namespace InstallerWrapper
 					{
 						if(paramList[i].IndexOf(TARGETDIR)!=-1)
 						{
+							// A quoted folder with spaces goes on in the next tokens, up to its
+							// closing quote: those are dropped too.
+							int quotes = paramList[i].Split('\"').Length - 1;
+							for(int j=i+1;quotes%2==1 && j<paramList.Length;j++)
+							{
+								quotes += paramList[j].Split('\"').Length - 1;
+								paramList[j] = null;
+							}
 							paramList[i] = buildTargetDirPath(selectedFolder); 
 							break;
 						}
@@ -263,6 +271,10 @@ namespace InstallerWrapper
 					// now build the parameter sting from paramList
 					for(int i=0;i<paramList.Length;i++)
 					{
+						if(paramList[i] == null)
+						{
+							continue;
+						}
 						if(newParam.Length>0)
 						{
 							newParam.Append(SPACE);
