@@ -140,9 +140,13 @@ namespace InstallerWrapper
 				Install.Enabled = false;
 				return;
 			}
+			// A config mistake makes ReadConfig throw, so Start is enabled only once the tools are
+			// listed.
+			Install.Enabled = false;
 			m_helper.ReadConfig();
 			toolList = m_helper.GetToolList();
 			populateProductList(toolList);
+			Install.Enabled = true;
 		}
 		    
 		void Install_Click(object sender, System.EventArgs e)
