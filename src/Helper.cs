@@ -176,9 +176,16 @@ namespace InstallerWrapper
 					}
 				}
 				}
+				// The previous tool's handle is released only once this one has started, so Exit
+				// still ends the previous tool when this one fails to start.
+				System.Diagnostics.Process previous = process;
 				// If the start fails, the exception goes to the catch below, which reports the
 				// full command line.
 				process = Process.Start(command,parameters);
+				if(previous != null)
+				{
+					previous.Dispose();
+				}
 				bool isPassed = true;
 				if(waitUntilComplete)
 				{
