@@ -170,7 +170,7 @@ namespace InstallerWrapper
 				{
 					// For a plain executable, the default folder replaces all of the configured
 					// parameters.
-					if(!command.Equals(MSIEXEC_TOOL_NAME) && !command.EndsWith(MSI_EXTN))
+					if(!command.EndsWith(MSIEXEC_TOOL_NAME) && !command.EndsWith(MSI_EXTN))
 					{
 						parameters = SPACE + defaultInstallDir;
 					}
@@ -301,7 +301,7 @@ namespace InstallerWrapper
 				string targetPath = buildTargetDirPath(selectedFolder);
 				// With no parameters, msiexec gets /i followed by the tool name as the package,
 				// then the target directory.
-				if(command.Equals(MSIEXEC_TOOL_NAME))
+				if(command.EndsWith(MSIEXEC_TOOL_NAME))
 				{
 					// appended path with install option
 					parameters = INSTALL_OPTION + SPACE + name + SPACE + targetPath;

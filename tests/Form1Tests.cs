@@ -180,10 +180,11 @@ public class Form1Tests : IDisposable
 	{
 		Tool("a");
 		Tool("msiexec");
-		Config(Entry("A", "a", "1 2", change: "true", dir: "/opt/app"), Entry("Package", "msiexec", "/x pkg.msi /qn", change: "true", dir: "/opt/pkg"));
+		Config(Entry("A", "a", "1 2", change: "true", dir: "/opt/app"), Entry("Package", "msiexec", "/x pkg.msi /qn", change: "true", dir: "/opt/pkg"),
+			Entry("Path", Path.Combine(folder, "bin", "msiexec"), "/i pkg.msi /qn", change: "true", dir: "/opt/pkg"));
 		Run(form => Find<Button>(form, "Install").PerformClick());
-		Assert.Equal(new[] { "a|" + folder + "|/opt/app", "msiexec|" + folder + "|/x pkg.msi /qn" }, Log());
-		Assert.Equal(2, messages.Count);
+		Assert.Equal(new[] { "a|" + folder + "|/opt/app", "msiexec|" + folder + "|/x pkg.msi /qn", "msiexec|" + folder + "|/i pkg.msi /qn" }, Log());
+		Assert.Equal(3, messages.Count);
 	}
 
 	[Fact]
