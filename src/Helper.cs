@@ -18,7 +18,7 @@ namespace InstallerWrapper
 		static public string NAME_TAG = "name";
 		static public string WAITUNTILCOMPLETE_TAG = "waitUntilComplete";
 		static public string COMMAND_TAG = "command";
-		static public string PARAMTERS_TAG = "parameters";
+		static public string PARAMETERS_TAG = "parameters";
 		
 		public ToolsInfo m_toolsInfo;
 		public int WAIT_PERIOD = 180000; // 3 mins
@@ -78,7 +78,7 @@ namespace InstallerWrapper
 					{
 						command = entries[0].InnerText;
 					}
-					XmlNodeList toolParameters = toolEntry.GetElementsByTagName(PARAMTERS_TAG);
+					XmlNodeList toolParameters = toolEntry.GetElementsByTagName(PARAMETERS_TAG);
 					if(toolParameters.Count>0)
 					{
 						parameters = toolParameters[0].InnerText;
@@ -116,7 +116,7 @@ namespace InstallerWrapper
 		{
 			string name = toolEntry.name;
 			string command = toolEntry.command;
-			string parameters = toolEntry.paramters;
+			string parameters = toolEntry.parameters;
 			bool waitUntilComplete = toolEntry.waitUntilComplete;
 			bool changeInstallDir = toolEntry.changeInstallDir;
 			string defaultInstallDir = toolEntry.defaultInstallDir;

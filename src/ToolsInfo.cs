@@ -32,7 +32,7 @@ namespace InstallerWrapper
 			public string name;
 			public bool waitUntilComplete;
 			public string command;
-			public string paramters;
+			public string parameters;
 			public bool changeInstallDir;
 			public string defaultInstallDir;
 			
@@ -41,7 +41,7 @@ namespace InstallerWrapper
 				this.name = name;
 				this.waitUntilComplete = waitUntilComplete;
 				this.command = command;
-				this.paramters = parameters;
+				this.parameters = parameters;
 				this.changeInstallDir = changeInstallDir;
 				this.defaultInstallDir = defaultInstallDir;
 			}
