@@ -142,8 +142,7 @@ namespace InstallerWrapper
 							string msiPath = paramList[i+1];
 							FileInfo fileInfo = new FileInfo(msiPath);
 							Directory.SetCurrentDirectory(fileInfo.DirectoryName);
-							string newFilePath = fileInfo.Name;
-							parameters = parameters.Replace(msiPath,newFilePath);
+							parameters = parameters.Replace(msiPath,fileInfo.Name);
 							break;
 						}
 					}
@@ -229,8 +228,7 @@ namespace InstallerWrapper
 		private string buildTargetDirPath(string path)
 		{
 			// For example, C:\Apps gives TARGETDIR="C:\Apps".
-			string tgtPath = TARGETDIR + EQUAL + QUOTE + path + QUOTE;
-			return tgtPath;
+			return TARGETDIR + EQUAL + QUOTE + path + QUOTE;
 		}
 		
 		/// <summary>
@@ -240,19 +238,16 @@ namespace InstallerWrapper
 		/// <returns>Path in string format, or null if the user cancels the folder selection</returns>
 		private	string changeInstallationDirectory(string name,string command,string parameters)
 		{
-			string selectedFolder = "";
 			BrowseForFolder folderSelector = new BrowseForFolder();
-			selectedFolder = folderSelector.SelectFolder("Please select a folder for the installation");
+			string selectedFolder = folderSelector.SelectFolder("Please select a folder for the installation");
 			if(selectedFolder == null)
 			{
 				return null;
 			}
-			int indexOfTargetDir;
 			if(parameters.Length>0)
 			{
 				// Detect the presence of targetdir in the parameters
-				indexOfTargetDir = parameters.IndexOf(TARGETDIR);
-				if(indexOfTargetDir!=-1)
+				if(parameters.IndexOf(TARGETDIR)!=-1)
 				{
 					StringBuilder newParam = new StringBuilder();
 					string[] paramList = parameters.Split(SPACE);
@@ -292,8 +287,7 @@ namespace InstallerWrapper
 				}				
 				else
 				{
-					string targetPath = buildTargetDirPath(selectedFolder);
-					parameters = parameters + SPACE + targetPath;
+					parameters = parameters + SPACE + buildTargetDirPath(selectedFolder);
 				}
 			}
 			else
