@@ -121,7 +121,7 @@ namespace InstallerWrapper
 		#endregion
 		
 		/// <summary>
-		/// "The main entry point for the application."
+		/// The main entry point for the application.
 		/// </summary>
 		[STAThread]
 		private static void Main()
